@@ -180,7 +180,7 @@ namespace VelraTro.Security.Upstream.DongGuan
 
             foreach (var item in request)
             {
-                DoApiLimitAccess(AsyncHandleResultForQueryStopwatch);
+                DoApiLimitAccess(ref AsyncHandleResultForQueryStopwatch);
 
                 UpstreamResult result;
                 if (item.SyncOP == 1) // 离职
@@ -498,7 +498,7 @@ namespace VelraTro.Security.Upstream.DongGuan
             return await RequestServerCommon2<PerWorkerRequest, WorkerInfo, WorkerResult>(request, auth);
         }
 
-        private void DoApiLimitAccess(Stopwatch stopwatch)
+        private void DoApiLimitAccess(ref Stopwatch stopwatch)
         {
             if (stopwatch == null)
                 stopwatch = new Stopwatch();

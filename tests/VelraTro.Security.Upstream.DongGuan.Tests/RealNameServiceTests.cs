@@ -120,14 +120,16 @@ namespace VelraTro.Security.Upstream.DongGuan.Tests
         }
 
         [Fact]
-        public async Task PushPersonnel_AddsWorkersWithTheirPhotoAndLeaves()
+        public async Task PushPersonnel_SpacesWorkersAndAddsThemWithTheirPhotoAndLeaves()
         {
             var hired = await NewWorker("J2");
             hired.PersonnelTrainingOutID = "PX-1";
             var leave = new PushPersonnelRequest { SyncOP = 1, OutId = hired.ProjectPersonnelOutId, ProjectOutId = hired.ProjectOutId };
 
+            var watch = Stopwatch.StartNew();
             Assert.True(await _host.Service.PushPersonnelAsync(new[] { hired, leave }, _auth));
 
+            Assert.True(watch.ElapsedMilliseconds >= 600);
             Assert.NotNull(hired.ProjectPersonnelOutId);
             Assert.Contains("\"Photo\":\"/9j/", Sent("PerWorker")[0]);
             Assert.Contains("\"CertificateId\":\"PX-1\"", Sent("PerWorker")[1]);
