@@ -79,7 +79,7 @@ namespace VelraTro.Security.Upstream.DongGuan
                 #region ----- Corp ------
 
                 int builderCorp = 0, supervisorCorp = 0, proprietorCorp = 0;
-                string manager = "", managgerPhone = "";
+                string manager = "", managerPhone = "";
 
                 if (item.Corps != null && item.Corps.Count() > 0)
                 {
@@ -99,7 +99,7 @@ namespace VelraTro.Security.Upstream.DongGuan
                             }
                         }, auth);
 
-                        bool flg = false;
+                        bool hasOutId = false;
                         var tempCorpInfo = tempCorpResult.ResultData;
                         if (tempCorpInfo.HasVal() && tempCorpInfo.ComId.HasVal())
                         {
@@ -108,7 +108,7 @@ namespace VelraTro.Security.Upstream.DongGuan
                             {
                                 builderCorp = Convert.ToInt32(corp.OutId);
                                 manager = corp.PMName;
-                                managgerPhone = corp.PMPhone;
+                                managerPhone = corp.PMPhone;
                             }
                             else if (corp.CorpType == 7)
                             {
@@ -118,12 +118,12 @@ namespace VelraTro.Security.Upstream.DongGuan
                             {
                                 proprietorCorp = Convert.ToInt32(corp.OutId);
                             }
-                            flg = true;
+                            hasOutId = true;
                         }
 
                         await SyncWriteResult(tempCorpResult, corp);
 
-                        if (!tempCorpResult.IsSuccessful && !flg)
+                        if (!tempCorpResult.IsSuccessful && !hasOutId)
                         {
                             return await Task.FromResult(false);
                         }
@@ -134,7 +134,7 @@ namespace VelraTro.Security.Upstream.DongGuan
 
                 #endregion
 
-                UpstreamResultMessage<ItemResult> iretlResult = await RequestServerCommon2<PerItemRequest, DataItem, ItemResult>(new PerItemRequest
+                UpstreamResultMessage<ItemResult> itemResult = await RequestServerCommon2<PerItemRequest, DataItem, ItemResult>(new PerItemRequest
                 {
                     Data = new DataItem
                     {
@@ -148,21 +148,21 @@ namespace VelraTro.Security.Upstream.DongGuan
                         SupervisorUnit = supervisorCorp,
                         ProprietorUnit = proprietorCorp,
                         Manager = manager,
-                        ManagerPhone = managgerPhone,
+                        ManagerPhone = managerPhone,
                         OthLicence = item.BuilderLicenseNum,
                         PlanCompletionDate = item.CompleteDate.ToString("yyyy-MM-dd").Value(),
                         SupLevel = 2
                     }
                 }, auth);
 
-                var tempItemInfo = iretlResult.ResultData;
+                var tempItemInfo = itemResult.ResultData;
                 if (tempItemInfo.HasVal() && tempItemInfo.ItemId.HasVal())
                 {
                     item.OutId = tempItemInfo.ItemId.ToString();
                 }
-                await SyncWriteResult(iretlResult, item);
+                await SyncWriteResult(itemResult, item);
 
-                if (!iretlResult.IsSuccessful)
+                if (!itemResult.IsSuccessful)
                 {
                     return await Task.FromResult(false);
                 }
@@ -291,15 +291,15 @@ namespace VelraTro.Security.Upstream.DongGuan
 
         private string GetWorkerTypeId(IEnumerable<DataDictionaryResult> workerTypes, PushPersonnelRequest request)
         {
-            var temp = "416";
-            var firstOrDefault = workerTypes?.FirstOrDefault(p => p.Name == request.PositionName);
+            var workerTypeId = "416";
+            var workerType = workerTypes?.FirstOrDefault(p => p.Name == request.PositionName);
 
-            if (firstOrDefault.HasVal())
-                temp = firstOrDefault.Id.ToString();
+            if (workerType.HasVal())
+                workerTypeId = workerType.Id.ToString();
             else if (request.PositionCode.HasVal())
-                temp = $@"1{request.PositionCode.TrimEnd('0')}";
+                workerTypeId = $@"1{request.PositionCode.TrimEnd('0')}";
 
-            return temp;
+            return workerTypeId;
         }
 
         public async Task<string> GetFileBase64StringByUrl(string url, ImageFormat format = null, int quality = 100, Size? size = null)
@@ -394,9 +394,9 @@ namespace VelraTro.Security.Upstream.DongGuan
                 IDictionary<string, object> bodyParameters = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
                 bodyParameters.Add("Data", request.Data);
 
-                var temp = request.Token + "body" + JsonConvert.SerializeObject(bodyParameters, JsonSettings) + "timestamp" + request.Timestamp + "token" + request.Token + "version" + request.Version + request.Token;
+                var signatureText = request.Token + "body" + JsonConvert.SerializeObject(bodyParameters, JsonSettings) + "timestamp" + request.Timestamp + "token" + request.Token + "version" + request.Version + request.Token;
 
-                request.Signature = temp.MD5_32().ToUpper();
+                request.Signature = signatureText.MD5_32().ToUpper();
 
                 request.Logger = _logger;
                 request.Service = _service;
