@@ -9,7 +9,6 @@ using VelraTro.Security.Upstream.DongGuan.Response;
 using Microsoft.AspNetCore.Hosting;
 using Microsoft.Extensions.Logging;
 using Newtonsoft.Json;
-using Newtonsoft.Json.Converters;
 using System;
 using System.Collections.Generic;
 using System.ComponentModel;
@@ -166,9 +165,6 @@ namespace VelraTro.Security.Upstream.DongGuan
                 {
                     return await Task.FromResult(false);
                 }
-
-
-                tempItemInfo = null;
             }
 
             return await Task.FromResult(true);
@@ -202,8 +198,6 @@ namespace VelraTro.Security.Upstream.DongGuan
                 }
 
                 await SyncWriteResult(result, item);
-
-                result = null;
             }
 
             return await Task.FromResult(true);
@@ -342,8 +336,7 @@ namespace VelraTro.Security.Upstream.DongGuan
 
         private async Task<UpstreamResultMessage<TResultData>> RequestServerCommon2<TReques, TData, TResultData>(TReques request, AuthInfo auth) where TReques : BaseRequest<TData>
         {
-            var msg = await RequestServer<TReques, TData, TResultData>(request, auth);
-            return msg;
+            return await RequestServer<TReques, TData, TResultData>(request, auth);
         }
 
         private async Task<UpstreamResultMessage<TResultData>> RequestServer<TReques, TData, TResultData>(TReques request, AuthInfo auth) where TReques : BaseRequest<TData>
@@ -508,7 +501,7 @@ namespace VelraTro.Security.Upstream.DongGuan
 
                 if (stopwatch.ElapsedMilliseconds < _limitAccessLessTime.TotalMilliseconds)
                 {
-                    Thread.Sleep(TimeSpan.FromMilliseconds(_limitAccessLessTime.TotalMilliseconds - (int)stopwatch.ElapsedMilliseconds + 5));
+                    Thread.Sleep(TimeSpan.FromMilliseconds(_limitAccessLessTime.TotalMilliseconds - stopwatch.ElapsedMilliseconds + 5));
                 }
 
                 stopwatch.Reset();
