@@ -85,7 +85,7 @@ namespace VelraTro.Security.Upstream.DongGuan.Tests
         [Fact]
         public async Task PushProject_SetsOutIdsOfCorpsAndProject()
         {
-            var project = NewProject("J1", 9, 7, 8);
+            var project = NewProject("P1", 9, 7, 8);
 
             Assert.True(await _host.Service.PushProjectAsync(new[] { project }, _auth));
 
@@ -122,7 +122,7 @@ namespace VelraTro.Security.Upstream.DongGuan.Tests
         [Fact]
         public async Task PushPersonnel_SpacesWorkersAndAddsThemWithTheirPhotoAndLeaves()
         {
-            var hired = await NewWorker("J2");
+            var hired = await NewWorker("W1");
             hired.PersonnelTrainingOutID = "PX-1";
             var leave = new PushPersonnelRequest { SyncOP = 1, OutId = hired.ProjectPersonnelOutId, ProjectOutId = hired.ProjectOutId };
 
@@ -156,7 +156,7 @@ namespace VelraTro.Security.Upstream.DongGuan.Tests
         [Fact]
         public async Task PushAttend_SpacesPunchesAndMakesThePhotoAbsolute()
         {
-            var worker = await NewWorker("J3");
+            var worker = await NewWorker("A1");
             var item = new AttendanceItem { ProjectPersonnelOutId = worker.ProjectPersonnelOutId, ProjectOutId = worker.ProjectOutId, FileName = "a.jpg" };
 
             var watch = Stopwatch.StartNew();
@@ -177,7 +177,7 @@ namespace VelraTro.Security.Upstream.DongGuan.Tests
         [Fact]
         public async Task PushSalary_SendsPagesOfFifty()
         {
-            var worker = await NewWorker("J4");
+            var worker = await NewWorker("S1");
             var salary = new PushSalaryRequest { Personnel = worker, PaySalary = new PaySalary { SalariesPayable = 100, ActuallyPaidSalary = 80 } };
 
             Assert.True(await _host.Service.PushSalaryAsync(Enumerable.Repeat(salary, 51), _auth));
